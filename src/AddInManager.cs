@@ -61,8 +61,7 @@ namespace Obvivia.Interfaces.MediaExchange
 
 		public string ShortName
 		{
-			// Returns ControllerName, not the controller's ShortName.
-			get { return Controller.ControllerName; }
+			get { return Controller.ShortName; }
 		}
 
 		public string VendorNotice
