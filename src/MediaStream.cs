@@ -25,9 +25,10 @@ namespace Obvivia.Interfaces.MediaExchange
 
 		public MediaStream( FileInfo TargetFile )
 		{
-			// Builds a file URL from the local path. Since the URL does not begin with "custom:",
+			// Builds a file URL from the full path with System.Uri, which gives "file:///" and the
+			// path on both Windows and Unix. Since the URL does not begin with "custom:",
 			// RequestStream downloads it directly with WebClient.
-			sUrl = "file:///" + TargetFile.FullName;
+			sUrl = new Uri( TargetFile.FullName ).AbsoluteUri;
 			sCaption = TargetFile.Name;
 			sFileName = TargetFile.Name;
 
