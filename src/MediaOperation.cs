@@ -119,8 +119,10 @@ namespace Obvivia.Interfaces.MediaExchange
 			catch ( Exception ex )
 			{
 				sFailReason = ex.Message;
-				nState = MediaOperationState.Failed;
+				// Posted before the state changes, so the host gets the error before the failed
+				// OperationComplete that polling makes of it.
 				controller.PostMessageToHost( new LogErrorMessage( ex, true ) );
+				nState = MediaOperationState.Failed;
 			}
 			finally
 			{
