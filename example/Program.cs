@@ -67,11 +67,6 @@ namespace Example
 				formUpload.Cancel();
 		}
 
-		public override void Show()
-		{
-			HelperShowForm( formUpload );
-		}
-
 		public void Upload( MediaStream Target )
 		{
 			string sPath = Path.Combine( sFolder, Target.Filename );
