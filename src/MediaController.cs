@@ -64,6 +64,7 @@ namespace Obvivia.Interfaces.MediaExchange
 		{
 			// Do not change this code.  Put cleanup code in Dispose( bool disposing ).
 			Dispose( true );
+			GC.SuppressFinalize( this );
 		}
 
 		//  Dispose( bool disposing ) executes in two distinct scenarios.
@@ -364,8 +365,8 @@ namespace Obvivia.Interfaces.MediaExchange
 				// is downloaded directly.
 				if ( !Target.URL.ToLower().StartsWith( "custom:" ) )	
 				{	// perform simple byte download
-					WebClient objClient = new WebClient();
-					return objClient.DownloadData( Target.URL );
+					using ( WebClient objClient = new WebClient() )
+						return objClient.DownloadData( Target.URL );
 				}
 
 				lock ( objLock )
