@@ -62,10 +62,7 @@ namespace Obvivia.Interfaces.MediaExchange
 	public sealed class MediaInvokePoint
 	{
 		private string sID;
-		/// <summary>
-		/// The default value is 0, which is InvokeStreamDirection.None.
-		/// </summary>
-		private InvokeStreamDirection nDirection = new InvokeStreamDirection();
+		private InvokeStreamDirection nDirection = InvokeStreamDirection.None;
 		private byte[] dataIcon = null;
 		private string sTitle = string.Empty;
 		private string sDescription = string.Empty;
