@@ -32,11 +32,11 @@ namespace Obvivia.Interfaces.MediaExchange
 			
 			// Loads the assembly by path into the current domain and creates typeName with its
 			// default constructor.
-			object objManager = Activator.CreateInstanceFrom( assemblyName, typeName ).Unwrap();
-			if ( !( objManager is MediaController ) )
-				throw new Exception( string.Format( "Type '{0}' is not a MediaController ({1})", objManager.GetType().FullName, strAssemblyTarget ) );
+			object objInstance = Activator.CreateInstanceFrom( assemblyName, typeName ).Unwrap();
+			if ( !( objInstance is MediaController ) )
+				throw new Exception( string.Format( "Type '{0}' is not a MediaController ({1})", objInstance.GetType().FullName, strAssemblyTarget ) );
 
-			MediaController objTarget = (MediaController)objManager;
+			MediaController objTarget = (MediaController)objInstance;
 			sID = objTarget.ID;
 			// Each controller gets a new GUID, so a duplicate key cannot occur in normal use.
 			ControllerRepository.RegisterController( sID, objTarget );

@@ -12,7 +12,7 @@ namespace Obvivia.Interfaces.MediaExchange
 	internal class ControllerRepository
 	{
 		#region private variables
-		private static Dictionary<string, MediaController> lstManagers = new Dictionary<string, MediaController>();
+		private static Dictionary<string, MediaController> lstControllers = new Dictionary<string, MediaController>();
 
 		#endregion
 		#region Public Static methods
@@ -24,10 +24,10 @@ namespace Obvivia.Interfaces.MediaExchange
 		public static MediaController GetController(string TargetID )
 		{
 			// Unknown IDs throw, including the empty ID that an AddInManager holds before Open.
-			if ( !lstManagers.ContainsKey( TargetID ) )
+			if ( !lstControllers.ContainsKey( TargetID ) )
 				throw new Exception( "This object is not registered" );
 
-			return lstManagers[ TargetID ];
+			return lstControllers[ TargetID ];
 		}
 		/// <summary>
 		/// internal use only
@@ -37,7 +37,7 @@ namespace Obvivia.Interfaces.MediaExchange
 		public static void RegisterController( string TargetID, MediaController Target )
 		{
 			// Dictionary.Add throws if the ID is already registered.
-			lstManagers.Add( TargetID, Target );
+			lstControllers.Add( TargetID, Target );
 		}
 		/// <summary>
 		/// internal use only
@@ -46,8 +46,8 @@ namespace Obvivia.Interfaces.MediaExchange
 		public static void UnregisterController( string TargetID )
 		{
 			// Removing an unknown ID does nothing, so calling Close more than once is allowed.
-			if ( lstManagers.ContainsKey( TargetID ) )
-				lstManagers.Remove( TargetID );
+			if ( lstControllers.ContainsKey( TargetID ) )
+				lstControllers.Remove( TargetID );
 		}
 		#endregion
 	}
