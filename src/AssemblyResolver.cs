@@ -5,21 +5,20 @@ namespace Obvivia.Interfaces.MediaExchange
 {
 	public static class AssemblyResolver
 	{
-		private static Boolean bHooked = false;
+		private static bool bHooked = false;
 		private static Assembly assm = null;
 		
-		public static void SetHook( System.Type Target )
+		public static void SetHook( Type Target )
 		{
 			// Without locking, two threads calling this at the same time could both subscribe.
 			if ( bHooked )
 				return;
 			bHooked = true;
 			assm = Target.Assembly;
-			AppDomain objDomain = AppDomain.CurrentDomain;
-			objDomain.AssemblyResolve += new ResolveEventHandler( HandleAssemblyResolve );
+			AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler( HandleAssemblyResolve );
 		}
 
-		public static Assembly HandleAssemblyResolve( System.Object sender, ResolveEventArgs args )
+		public static Assembly HandleAssemblyResolve( object sender, ResolveEventArgs args )
 		{
 			// Any assembly name containing "MediaExchange" resolves to the hooked assembly,
 			// whatever its version; any other name returns null so normal probing continues.

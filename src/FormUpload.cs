@@ -98,8 +98,7 @@ namespace Obvivia.Interfaces.MediaExchange
 
 			// The worker must be started before ShowDialog, because ShowDialog blocks until the
 			// timer sets DialogResult.
-			ThreadStart start = new ThreadStart( MainThread );
-			objThread = new Thread( start );
+			objThread = new Thread( new ThreadStart( MainThread ) );
 			objThread.Name = TargetName + "upload";
 			objThread.Start();
 
@@ -139,8 +138,7 @@ namespace Obvivia.Interfaces.MediaExchange
 						break;
 
 					bUpdateMessage = true;
-					MediaStream stream = lstStreams[ nOffset ];
-					uploader.Upload( stream );
+					uploader.Upload( lstStreams[ nOffset ] );
 				}
 			}
 			catch ( Exception exUploadFail )

@@ -30,8 +30,7 @@ namespace Obvivia.Interfaces.MediaExchange
 		{
 			try
 			{
-				ThreadStart objStart = new ThreadStart( MainThread );
-				objThread = new Thread( objStart );
+				objThread = new Thread( new ThreadStart( MainThread ) );
 				objThread.Name = controller.ControllerName + " operation thread";
 				// STA is required so that DoWork can create and show Windows Forms.
 				objThread.SetApartmentState( ApartmentState.STA );
@@ -136,11 +135,11 @@ namespace Obvivia.Interfaces.MediaExchange
 		/// </summary>
 		private void WaitForHandle( Form Target )
 		{
-			DateTime dteCutOff = System.DateTime.Now.AddSeconds( 15 );
+			DateTime dteCutOff = DateTime.Now.AddSeconds( 15 );
 			while ( !Target.IsHandleCreated )
 			{
 				Thread.Sleep( 100 );
-				if ( dteCutOff < System.DateTime.Now )
+				if ( dteCutOff < DateTime.Now )
 					throw new Exception("Requested form has not initialized correctly");
 			}
 		}
